@@ -1,0 +1,46 @@
+CREATE TABLE Racer (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT,
+    Bib TEXT,
+    IsBracket INTEGER
+);
+
+CREATE TABLE Car (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Racerid INTEGER,
+    Name TEXT,
+    Num TEXT
+);
+
+CREATE TABLE Class (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Name TEXT
+);
+
+CREATE TABLE Run (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    RacerId INTEGER,
+    CarId INTEGER,
+    Time TEXT
+);
+
+CREATE TABLE Bracket (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    TournementId INTEGER,
+    Round INTEGER,
+    RaceNum INTEGER,
+    Lane INTEGER,
+    RacerId INTEGER,
+    CarId INTEGER,
+    Num TEXT,
+    Name TEXT,
+    IsPaired INTEGER,
+    IsRaced INTEGER,
+    Win INTEGER,
+    Bye INTEGER,
+    IsBuyBack INTEGER
+);
+
+CREATE TABLE Race (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT
+);
