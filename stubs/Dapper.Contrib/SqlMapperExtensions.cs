@@ -63,11 +63,11 @@ namespace Dapper.Contrib.Extensions
                 return list.Cast<object>().Count(item => connection.Insert(item) > 0);
 
             Type type = entity.GetType();
-            List<string> columns = WrittenProperties(type).Select(p => p.Name).ToList();
+            PropertyInfo key = KeyProperty(type);
+            List<string> columns = WrittenProperties(type, key).Select(p => p.Name).ToList();
             string sql = $"INSERT INTO {TableName(type)} ({string.Join(", ", columns)}) VALUES ({string.Join(", ", columns.Select(c => "@" + c))}); SELECT last_insert_rowid();";
 
             long id = connection.ExecuteScalar<long>(sql, entity);
-            PropertyInfo key = KeyProperty(type);
             key.SetValue(entity, Convert.ChangeType(id, key.PropertyType));
             return id;
         }
@@ -78,9 +78,9 @@ namespace Dapper.Contrib.Extensions
         public static bool Update<T>(this IDbConnection connection, T entity) where T : class
         {
             Type type = entity.GetType();
-            string set = string.Join(", ", WrittenProperties(type).Select(p => p.Name + " = @" + p.Name));
-            string key = KeyProperty(type).Name;
-            return connection.Execute($"UPDATE {TableName(type)} SET {set} WHERE {key} = @{key}", entity) > 0;
+            PropertyInfo key = KeyProperty(type);
+            string set = string.Join(", ", WrittenProperties(type, key).Select(p => p.Name + " = @" + p.Name));
+            return connection.Execute($"UPDATE {TableName(type)} SET {set} WHERE {key.Name} = @{key.Name}", entity) > 0;
         }
 
         /// <summary>
@@ -108,9 +108,8 @@ namespace Dapper.Contrib.Extensions
                 ?? properties.First(p => string.Equals(p.Name, "Id", StringComparison.OrdinalIgnoreCase));
         }
 
-        private static IEnumerable<PropertyInfo> WrittenProperties(Type type)
+        private static IEnumerable<PropertyInfo> WrittenProperties(Type type, PropertyInfo key)
         {
-            PropertyInfo key = KeyProperty(type);
             return type.GetProperties().Where(p => p.GetSetMethod() != null && p.Name != key.Name && !p.IsDefined(typeof(ComputedAttribute)));
         }
     }

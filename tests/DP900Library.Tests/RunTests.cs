@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Xunit;
@@ -12,7 +13,7 @@ namespace DP900Library.Tests
             TestDatabase.Create();
         }
 
-        private static long[] Ids(System.Collections.Generic.IEnumerable<RunModel> runs)
+        private static long[] Ids(IEnumerable<RunModel> runs)
         {
             return runs.Select(r => r.id).ToArray();
         }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data.SQLite;
 using System.IO;
-using System.Linq;
 using Xunit;
 
 // The tests share one database file and DataAccess.TournamentID.
