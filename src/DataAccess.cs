@@ -1369,7 +1369,7 @@ WHERE RacerId = @RacerId
             CarModel carModel;
             using (IDbConnection connection = new SQLiteConnection(LoadConnectionString()))
             {
-                List<CarModel> foundResults = connection.Query<CarModel>("SELECT * FROM Bracket WHERE name=@name", new { name = carName }).ToList();
+                List<CarModel> foundResults = connection.Query<CarModel>("SELECT * FROM Car WHERE name=@name", new { name = carName }).ToList();
                 carModel = foundResults.FirstOrDefault();
                 // delete the car
                 if (carModel != null)
@@ -1559,6 +1559,7 @@ WHERE RacerId = @RacerId
             using (IDbConnection connection = new SQLiteConnection(LoadConnectionString()))
             {
                 RacerModel foundRacer = connection.Query<RacerModel>("SELECT * FROM RACER WHERE name= @name ", new { name = racerName }).FirstOrDefault();
+                if (foundRacer == null) return null; //No Racer Found
                 IEnumerable<CarModel> foundResults = connection.Query<CarModel>("SELECT * FROM Car WHERE racerid=@racerid", new { racerid = foundRacer.id });
                 return foundResults.FirstOrDefault(x => x.Name == carName);
             }
@@ -1750,7 +1751,7 @@ WHERE RacerId = @RacerId
         {
             using (IDbConnection connection = new SQLiteConnection(LoadConnectionString()))
             {
-                return connection.Query<ClassModel>("SELECT * FROM CAR WHERE Id=@id", new { id = id }).FirstOrDefault();
+                return connection.Query<ClassModel>("SELECT * FROM Class WHERE Id=@id", new { id = id }).FirstOrDefault();
             }
         }
 

@@ -29,6 +29,7 @@ namespace DP900Library.Tests
             Assert.Equal(blueId, DataAccess.GetCarByLikeCarNameAndRacerId("bl%", annId).id);
             Assert.Equal(blueId, DataAccess.GetCarByCarNameAndRacerBib("Blue", "Ann").id);
             Assert.Equal(blueId, DataAccess.GetCarByCarNameAndRacerName("Blue", "Ann").id);
+            Assert.Null(DataAccess.GetCarByCarNameAndRacerName("Blue", "Nobody"));
             Assert.Equal(blueId, DataAccess.GetCarByCarNumAndRacerBib("7", "Ann").id);
             Assert.Equal(new[] { "Red", "Blue", "Old", "Green" }, DataAccess.GetCarsByRacerid(annId).Select(c => c.Name));
             Assert.Equal(4, DataAccess.GetCarsBindingByRacerid(annId).Count);
@@ -76,7 +77,9 @@ namespace DP900Library.Tests
             Assert.Equal(0, DataAccess.GetCarCount());
 
             DataAccess.SaveCar(bobId, "B2");
-            DataAccess.DeleteCarByName("B2");
+            DataAccess.SaveCar(bobId, "B3");
+            Assert.Equal("B2", DataAccess.DeleteCarByName("B2").Name);
+            Assert.Equal(new[] { "B3" }, DataAccess.GetCarsByRacerid(bobId).Select(c => c.Name));
             DataAccess.DeleteAllCars();
             Assert.Equal(0, DataAccess.GetCarCount());
         }
@@ -107,7 +110,7 @@ namespace DP900Library.Tests
             street.Name = "Street";
             DataAccess.MergeClass(street);
             Assert.Equal(new[] { "Pro", "SS", "Street" }, DataAccess.LoadClassesList().Select(c => c.Name));
-            DataAccess.GetClassById(proId);
+            Assert.Equal("Pro", DataAccess.GetClassById(proId).Name);
 
             DataAccess.DeleteClass(ssId, bound);
             Assert.Equal(new[] { "Pro" }, bound.Select(c => c.Name));
