@@ -1,11 +1,9 @@
 using Dapper;
-using DP900Library;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using System.Diagnostics;
 using System.Configuration;
 using System.ComponentModel;
 using System.Data;
@@ -764,15 +762,13 @@ WHERE IFNULL(CarNum, '') = ''
         {
             using (IDbConnection connection = new SQLiteConnection(LoadConnectionString()))
             {
-                int myTournamentId = TournamentID; // Store TournamentID in a local variable
                 return connection.Query<BracketModel>("SELECT * FROM Bracket WHERE tournementid = @TournamentId",
-                new { TournamentId = myTournamentId }).ToList();
+                new { TournamentId = TournamentID }).ToList();
             }
         }
 
         public static void SaveBrackets(List<BracketModel> bracket)
         {
-            Stopwatch stopwatch = Stopwatch.StartNew();
             using (SQLiteConnection db = new SQLiteConnection(LoadConnectionString("default")))
             {
                 db.Open();
@@ -786,8 +782,6 @@ WHERE IFNULL(CarNum, '') = ''
                 myCommand.ExecuteNonQuery();
                 db.Close();
             }
-
-            stopwatch.Stop();
         }
         public static void UpdateBrackets(List<BracketModel> bracket)
         {
@@ -930,13 +924,12 @@ WHERE TournementId IN (
         }
         public static void UpdateBracketByCarid(BracketModel bracket)
         {
-            BracketModel current = new BracketModel();
-            long id = bracket.CarId;
+            BracketModel current;
             using (IDbConnection connection = new SQLiteConnection(LoadConnectionString()))
             {
                 // This takes the first bracket row for the car in any tournament. The caller must
                 // pass a car that has one, or current is null and the next line throws.
-                List<BracketModel> results = connection.Query<BracketModel>("SELECT * FROM Bracket WHERE carid=@carid", new { carid = id }).ToList();
+                List<BracketModel> results = connection.Query<BracketModel>("SELECT * FROM Bracket WHERE carid=@carid", new { carid = bracket.CarId }).ToList();
                 current = results.FirstOrDefault();
             }
             bracket.Id = current.Id;
@@ -944,11 +937,10 @@ WHERE TournementId IN (
         }
         public static void UpdateBracketByRecord(BracketModel bracket)
         {
-            BracketModel current = new BracketModel();
-            long id = bracket.Id;
+            BracketModel current;
             using (IDbConnection connection = new SQLiteConnection(LoadConnectionString()))
             {
-                List<BracketModel> results = connection.Query<BracketModel>("SELECT * FROM Bracket WHERE id=@id", new { id = id }).ToList();
+                List<BracketModel> results = connection.Query<BracketModel>("SELECT * FROM Bracket WHERE id=@id", new { id = bracket.Id }).ToList();
                 current = results.FirstOrDefault();
             }
             bracket.Id = current.Id;
@@ -1178,15 +1170,12 @@ WHERE TournementId IN (
         }
         public static bool DeleteRacerById(long id2)
         {
-            bool t = false;
             using (IDbConnection connection = new SQLiteConnection(LoadConnectionString()))
             {
                 // Deletes by key only, a hard delete that leaves cars and runs untouched. False
                 // when no row had that id.
-                t = connection.Delete(new RacerModel { id = id2 });
+                return connection.Delete(new RacerModel { id = id2 });
             }
-
-            return t;
         }
 
         public static bool DeleteRacerForReal(long racerId)
@@ -1648,9 +1637,7 @@ WHERE RacerId = @RacerId
         {
             using (IDbConnection connection = new SQLiteConnection(LoadConnectionString()))
             {
-                CarModel car = new CarModel();
-                car.id = id2;
-                connection.Delete(car);
+                connection.Delete(new CarModel { id = id2 });
             }
         }
 
@@ -1867,8 +1854,7 @@ WHERE RacerId = @RacerId
             {
                 // Takes the newest N by id, then returns them oldest first. Example: ids 1–10, N=3
                 // → 8, 9, 10. SQLite treats a negative LIMIT as no limit.
-                List<RunModel> foundResults = connection.Query<RunModel>("SELECT* FROM(  SELECT* FROM run ORDER BY id DESC LIMIT " + numberOfRaces.ToString() + ") ORDER BY id ASC").ToList();
-                return foundResults;
+                return connection.Query<RunModel>("SELECT* FROM(  SELECT* FROM run ORDER BY id DESC LIMIT " + numberOfRaces.ToString() + ") ORDER BY id ASC").ToList();
             }
         }
 
@@ -1882,8 +1868,7 @@ WHERE RacerId = @RacerId
             {
                 // Only the first racer whose name starts with the text is used. Results are newest
                 // first.
-                List<RunModel> Results = connection.Query<RunModel>("SELECT* FROM(  SELECT* FROM run WHERE racerid ='" + racerid.ToString() + "') ORDER BY id DESC").ToList();
-                return Results;
+                return connection.Query<RunModel>("SELECT* FROM(  SELECT* FROM run WHERE racerid ='" + racerid.ToString() + "') ORDER BY id DESC").ToList();
             }
         }
 
@@ -1893,8 +1878,7 @@ WHERE RacerId = @RacerId
             {
                 // The comparison is on text, character by character, so both bounds must follow
                 // the stored time format.
-                List<RunModel> Results = connection.Query<RunModel>("SELECT* FROM(  SELECT* FROM run WHERE time BETWEEN @date1 AND @date2) ORDER BY id DESC", new { date1 = date1 + " ", date2 = date2 }).ToList();
-                return Results;
+                return connection.Query<RunModel>("SELECT* FROM(  SELECT* FROM run WHERE time BETWEEN @date1 AND @date2) ORDER BY id DESC", new { date1 = date1 + " ", date2 = date2 }).ToList();
             }
         }
 
