@@ -412,7 +412,7 @@ WHERE IFNULL(CarNum, '') = ''
                     // The placeholder record becomes the current TournamentID. Its name is
                     // non-blank, so it is stored as given, and "select" stays in TreeType and
                     // ClassId.
-                    CreateNewBracketTournamentRecord("From Old version", "select", "select", "", false, true, DataAccess.BuyBackMode.OnlyRound1ToRound2, DataAccess.PairingAlgorithm.V2);
+                    CreateNewBracketTournamentRecord("From Old version", "select", "select", "", false, true, BuyBackMode.OnlyRound1ToRound2, PairingAlgorithm.V2);
                 }
             }
         }
@@ -566,7 +566,7 @@ WHERE IFNULL(CarNum, '') = ''
 
         // newversion-2026.03.14
         public static bool CreateNewBracketTournamentRecord(string name, string treeType, string classid, string indexTime = "",
-            bool isDoubleElimination = false, bool putByeRunAtEnd = true, string buyBackMode = "OnlyRound1ToRound2", string pairingAlgorithm = "V2")
+            bool isDoubleElimination = false, bool putByeRunAtEnd = true, string buyBackMode = BuyBackMode.OnlyRound1ToRound2, string pairingAlgorithm = PairingAlgorithm.V2)
         {
             try
             {
@@ -582,7 +582,7 @@ WHERE IFNULL(CarNum, '') = ''
                     {
                         Name = name,
                         Time = DateTime.Now,
-                        Status = "Active",
+                        Status = TournamentStatus.Active,
                         TreeType = treeType,
                         ClassId = classid,
                         TournamentType = TournamentType.Bracket,

@@ -107,7 +107,7 @@ namespace DP900Library
             {
 				// Only MergeNextRound, in any letter case, merges; null, empty or any other value
 				// counts as buy-backs only.
-				return !string.Equals(BuyBackMode, "MergeNextRound", StringComparison.OrdinalIgnoreCase);
+				return !string.Equals(BuyBackMode, DataAccess.BuyBackMode.MergeNextRound, StringComparison.OrdinalIgnoreCase);
 			}
         }
 
@@ -141,7 +141,7 @@ namespace DP900Library
         {
             get
             {
-                return "V2";
+                return DataAccess.PairingAlgorithm.V2;
             }
         }
 
