@@ -1082,9 +1082,9 @@ WHERE TournementId IN (
             {
                 // NOCASE folds ASCII letters only. A soft-deleted match is revived, and its
                 // existing id is returned instead of a new row.
-                const string sql0 = @"SELECT * FROM Racer WHERE Name = @Name COLLATE NOCASE";
+                const string sql = @"SELECT * FROM Racer WHERE Name = @Name COLLATE NOCASE";
 
-                var existing = cnn.Query<RacerModel>(sql0, new { Name = name }).FirstOrDefault();
+                var existing = cnn.Query<RacerModel>(sql, new { Name = name }).FirstOrDefault();
                 if (existing != null)
                 {
                     if (existing.IsDeleted)
@@ -1401,9 +1401,9 @@ WHERE RacerId = @RacerId
             {
                 // NOCASE applies to the Name comparison only. The new car uses the name as its Num
                 // too.
-                string sql0 = @"SELECT * FROM Car WHERE RacerId = @RacerId AND Name = @Name COLLATE NOCASE";
+                string sql = @"SELECT * FROM Car WHERE RacerId = @RacerId AND Name = @Name COLLATE NOCASE";
 
-                var existing = connection.Query<CarModel>(sql0, new { RacerId = racerId, Name = carName }).FirstOrDefault();
+                var existing = connection.Query<CarModel>(sql, new { RacerId = racerId, Name = carName }).FirstOrDefault();
                 if (existing != null) return;
 
                 CarModel carModel = new CarModel
@@ -1619,19 +1619,19 @@ WHERE RacerId = @RacerId
         }
         public static int DeleteCarsByRacerid(long id)
         {
-            int dc = 0;
+            int deletedCount = 0;
             List<CarModel> cars = GetCarsByRacerid(id);
             // GetCarsByRacerid returns a list, never null. The count is taken before the rows are
             // deleted.
             if (cars != null)
             {
-                dc = cars.Count;
+                deletedCount = cars.Count;
                 using (IDbConnection connection = new SQLiteConnection(LoadConnectionString()))
                 {
                     connection.Delete(cars);
                 }
             }
-            return dc;
+            return deletedCount;
         }
         public static void DeleteCarById(long id2)
         {
